@@ -171,9 +171,9 @@ namespace KimaldiConnectorForm
 
 		private string ParseBarcode(string dataFromReader)
 		{
-			string allData = string.Empty;
+			string allData = dataFromReader.StartsWith("F") ? dataFromReader.Remove(0, 1) : dataFromReader;
 
-            return allData;
+            return allData.Length > 13 ? allData.Substring(0, 13) : allData;
 		}
 
         private void _kimaldiControl_AnsInputUARTUDP(byte uiAppId, byte uiNodeId, byte NumUART,string Ins, string Data)
@@ -758,6 +758,7 @@ namespace KimaldiConnectorForm
                     _kimaldiControl.NodeTimeOut += new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
                     _kimaldiControl.OnDigitalInput += new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
                     _kimaldiControl.AnsHotReset += new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
+                    _kimaldiControl.TCPClose += new EventHandler(_kimaldiControl_TCPClose);
 
                     results.Add(_kimaldiControl.SetUpBiomax2((byte)KimaldiMode.FreeRun));
                 }

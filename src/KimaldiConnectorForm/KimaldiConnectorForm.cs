@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Kimaldi.BioNet;
+using static Kimaldi.BioNet;
 
 namespace KimaldiConnectorForm
 {
