@@ -37,6 +37,7 @@ namespace Kimaldi
             }
             catch (SocketException)
             {
+                _client?.Close();
                 return 1;
             }
             NetworkStream stream = _client.GetStream();
