@@ -210,6 +210,21 @@ namespace KimaldiConnectorForm.Tests
                 Assert.Equal(new[] { 1, 0, 1, 0 }, Enumerable.Range(1, 4).Select(input => (int)connector.DigitalInput[input]));
                 connector.Disconnect();
             }
+            using (FakeController controller = new FakeController(true))
+            {
+                KimaldiConnector connector = NewConnector(true, button: true, nodes: Nodes(1, 2));
+                BlockingCollection<CardVerifyKimaldiButtonClickEventArgs> buttons = new BlockingCollection<CardVerifyKimaldiButtonClickEventArgs>();
+                connector.OnCardVerifyKimaldiButtonClicked += (sender, e) => buttons.Add(e);
+                Assert.True(connector.ConnectEthernet());
+                controller.ReadLine();
+                controller.ReadLine();
+
+                controller.Send("1 2 DIGITAL 1");
+
+                Assert.Equal("1 2 RELAY 0 20", controller.ReadLine());
+                Assert.Equal("2", Next(buttons).IdDevice);
+                connector.Disconnect();
+            }
         }
 
         [Fact]
@@ -261,16 +276,30 @@ namespace KimaldiConnectorForm.Tests
         }
 
         [Fact]
-        public void Disconnect_ClosesTheConnection()
+        public void Disconnect_ClosesTheConnectionAndConnectingAgainReportsEachReadOnce()
         {
+            KimaldiConnector connector = NewConnector(false, new Hashtable { { DoorTypeKimaldi.UART0, ReaderTypeKimaldi.Magstripe } });
             using (FakeController controller = new FakeController(false))
             {
-                KimaldiConnector connector = Connected(controller, NewConnector(false));
+                Connected(controller, connector);
 
                 Assert.True(connector.Disconnect());
 
                 Assert.Null(controller.ReadLine());
                 Assert.False(connector.Connected);
+            }
+            BlockingCollection<CardVerifyKimaldiEventArgs> cards = new BlockingCollection<CardVerifyKimaldiEventArgs>();
+            connector.OnCardVerifyKimaldi += (sender, e) => cards.Add(e);
+            using (FakeController controller = new FakeController(false))
+            {
+                Connected(controller, connector);
+
+                controller.Send("TRACK *12345");
+                controller.Send("TRACK *67890");
+
+                Assert.Equal("12345", Next(cards).Number10H);
+                Assert.Equal("67890", Next(cards).Number10H);
+                connector.Disconnect();
             }
         }
 

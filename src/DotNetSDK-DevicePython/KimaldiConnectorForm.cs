@@ -141,7 +141,7 @@ namespace KimaldiConnectorForm
                             DigitalInput[(int)(length - i)] = 1;
                             if (!sended)
                             {
-                                printTicket(strDigital, _idDevice);
+                                printTicket(strDigital, idDevice);
                                 sended = true;
                             }
                         }
@@ -737,10 +737,15 @@ namespace KimaldiConnectorForm
                 if (_kimaldiUdpCommunication)
                 {
 
+                    _kimaldiControlUDP.AnsInputUART -= new BioKSP.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUARTUDP);
                     _kimaldiControlUDP.AnsInputUART += new BioKSP.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUARTUDP);
+                    _kimaldiControlUDP.OnTrack -= new BioKSP.OnTrackEventHandler(_kimaldiControl_OnTrackUDP);
                     _kimaldiControlUDP.OnTrack += new BioKSP.OnTrackEventHandler(_kimaldiControl_OnTrackUDP);
+                    _kimaldiControlUDP.NodeTimeOut -= new BioKSP.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOutUDP);
                     _kimaldiControlUDP.NodeTimeOut += new BioKSP.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOutUDP);
+                    _kimaldiControlUDP.OnDigitalInput -= new BioKSP.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInputUDP);
                     _kimaldiControlUDP.OnDigitalInput += new BioKSP.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInputUDP);
+                    _kimaldiControlUDP.AnsHotReset -= new BioKSP.AnsHotResetEventHandler(_kimaldiControl_AnsHotResetUDP);
                     _kimaldiControlUDP.AnsHotReset += new BioKSP.AnsHotResetEventHandler(_kimaldiControl_AnsHotResetUDP);
 
                     foreach (string idDevice in _kspIdDevRelations.Keys)
@@ -753,11 +758,17 @@ namespace KimaldiConnectorForm
                 }
                 else
                 {
+                    _kimaldiControl.AnsInputUART -= new BioNet.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUART);
                     _kimaldiControl.AnsInputUART += new BioNet.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUART);
+                    _kimaldiControl.OnTrack -= new BioNet.OnTrackEventHandler(_kimaldiControl_OnTrack);
                     _kimaldiControl.OnTrack += new BioNet.OnTrackEventHandler(_kimaldiControl_OnTrack);
+                    _kimaldiControl.NodeTimeOut -= new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
                     _kimaldiControl.NodeTimeOut += new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
+                    _kimaldiControl.OnDigitalInput -= new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
                     _kimaldiControl.OnDigitalInput += new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
+                    _kimaldiControl.AnsHotReset -= new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
                     _kimaldiControl.AnsHotReset += new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
+                    _kimaldiControl.TCPClose -= new EventHandler(_kimaldiControl_TCPClose);
                     _kimaldiControl.TCPClose += new EventHandler(_kimaldiControl_TCPClose);
 
                     results.Add(_kimaldiControl.SetUpBiomax2((byte)KimaldiMode.FreeRun));
