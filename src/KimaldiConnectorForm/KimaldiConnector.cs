@@ -109,7 +109,7 @@ namespace KimaldiConnectorForm
             try
             {
                 AccessUtils.AccessUtils.Log.Info("On _kimaldiControl_OnDigitalInput receive ! DigInput : " + DigInput.ToString());
-                if (Convert.ToInt16(DigInput) != 0)
+                if (DigInput != 0)
                 {
                     AccessUtils.AccessUtils.Log.Info("DigInput : " + DigInput.ToString());
                     string strDigital = Convert.ToString(DigInput, 2);
@@ -119,7 +119,7 @@ namespace KimaldiConnectorForm
                     {
                         for (int i = 0; i < 4 - length; i++)
                         {
-                            DigitalInput[(int)(4 - i)] = 0;
+                            DigitalInput[4 - i] = 0;
                         }
                     }
 
@@ -132,13 +132,13 @@ namespace KimaldiConnectorForm
                             AccessUtils.AccessUtils.Log.Info("digitalValue[" + i.ToString() + "] set to '1'! ");
                             if (_button)
                             {
-                                AccessUtils.AccessUtils.Log.Info("In button -> digital DigitalInput[length - i] : " + Convert.ToInt16(DigitalInput[(int)(length - i)]).ToString());
-                                if (!(Convert.ToInt16(DigitalInput[(int)(length - i)]) == 1))
+                                AccessUtils.AccessUtils.Log.Info("In button -> digital DigitalInput[length - i] : " + Convert.ToInt16(DigitalInput[length - i]).ToString());
+                                if (Convert.ToInt16(DigitalInput[length - i]) != 1)
                                 {
                                     this.UnlockDoor(idDevice, 20, length - i, false);
                                 }
                             }
-                            DigitalInput[(int)(length - i)] = 1;
+                            DigitalInput[length - i] = 1;
                             if (!sended)
                             {
                                 printTicket(strDigital, idDevice);
@@ -147,7 +147,7 @@ namespace KimaldiConnectorForm
                         }
                         else
                         {
-                            DigitalInput[(int)(length - i)] = 0;
+                            DigitalInput[length - i] = 0;
                         }
                     }
                 }
@@ -435,7 +435,7 @@ namespace KimaldiConnectorForm
                         {
 							AccessUtils.AccessUtils.Log.Info("***** Barcode *****");
                             allNumber = Track.Remove(0,1);
-                            number10H = ParseBarcode(allNumber).ToString();
+                            number10H = ParseBarcode(allNumber);
                             allData = number10H;
                         }
 						catch
