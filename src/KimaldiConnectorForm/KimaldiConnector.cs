@@ -258,8 +258,8 @@ namespace KimaldiConnectorForm
 					{
                         try
                         {
-							string octalRemoveChecksum = Data.Substring(1, Data.Length - 4);
-							long decConversion = Convert.ToInt64(octalRemoveChecksum, 16);
+							string hexRemoveChecksum = Data.Substring(1, Data.Length - 4);
+							long decConversion = Convert.ToInt64(hexRemoveChecksum, 16);
 							string binConversion = Convert.ToString(decConversion, 2);
 							string finalconversion = binConversion.Substring(binConversion.Length - 24);
 							finalconversion = finalconversion + "10001000";
@@ -473,10 +473,10 @@ namespace KimaldiConnectorForm
                             allNumber = Track.Remove(0, 1);
                             long data = Convert.ToInt64(allNumber);
 
-                            string binareyFromHexaCode = Convert.ToString(data, 2);
-                            string slicedHexaCode = binareyFromHexaCode.Substring(binareyFromHexaCode.Length - 24);
+                            string binaryCode = Convert.ToString(data, 2);
+                            string slicedBinaryCode = binaryCode.Substring(binaryCode.Length - 24);
 
-                            string parsedCode = string.Concat(slicedHexaCode, "10001000");
+                            string parsedCode = string.Concat(slicedBinaryCode, "10001000");
                             number10H = Convert.ToInt64(parsedCode, 2).ToString();
                             allData = number10H;
 
